@@ -63,7 +63,7 @@ public class DoorLockSystem : Script
     private string iconLogPath = null;
 
     /// <summary>
-    /// Loading order matters: settings must be read before the startup notification would use the
+    /// Loading order matters: settings must be read before the startup notification uses the
     /// keys, and the menu must exist before LoadBuildings fills buildingMenu.
     /// </summary>
     public DoorLockSystem()
@@ -75,6 +75,7 @@ public class DoorLockSystem : Script
         ini.WriteDefault();
 
         LoadSettings();
+        ShowStartupMessage(LoadSound());
 
         // icon loading is deferred to tick (will retry periodically) to ensure the
         // rendering context is ready and to produce diagnostics if something goes wrong.

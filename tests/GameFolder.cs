@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 
@@ -22,9 +23,12 @@ sealed class GameFolder
         }
     }
 
-    /// <summary>Plays the lines, one frame after each, and returns what the game printed.</summary>
-    public string Play(params string[] lines)
+    /// <summary>Plays the lines, given alone or in arrays, one frame after each, and returns what the game printed.</summary>
+    public string Play(params object[] steps)
     {
+        var lines = new List<string>();
+        foreach (object step in steps)
+            lines.AddRange(step as string[] ?? new[] { (string)step });
         var start = new ProcessStartInfo("mono", "Game.exe")
         {
             WorkingDirectory = Root, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
