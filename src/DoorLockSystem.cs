@@ -763,6 +763,8 @@ public class DoorLockSystem : Script
     selectedDoor.Locked =
         !selectedDoor.Locked;
 
+    UpdateStatusDisplay();
+
     PlaySound();
 
     SaveDoors();

@@ -51,4 +51,16 @@ public class DoorLockSystemTests
         Assert.Contains("[sprite] unlocked.png", game.Play("prop 5 0 1 0", "goto 6.9 1 0"));
         Assert.DoesNotContain("[sprite]", game.Play("goto 7.1 1 0", "prop 5 0 1 0"));
     }
+
+    [Fact]
+    public void StatusFollowsEachLockUnlock()
+    {
+        string output = new GameFolder().Play(AddFront, OpenFirstDoor, LockUnlock, "key Enter");
+
+        Assert.Contains("    ~g~Status: UNLOCKED\n", output);
+        Assert.Contains("    ~r~Status: LOCKED\n", LastMenu(output));
+    }
+
+    /// <summary>The menus as last shown, and what was drawn after.</summary>
+    static string LastMenu(string output) => output.Substring(output.LastIndexOf("[menu]"));
 }
