@@ -48,7 +48,7 @@ static class Program
                 }
 
         string line;
-        while ((line = Game.Input.ReadLine()) != null)
+        while ((line = Console.ReadLine()) != null)
         {
             Game.Frame++;
             string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);

@@ -34,12 +34,11 @@ namespace GTA
         /// <summary>The frame number and the key pressed in it, set by the game program.</summary>
         internal static int Frame;
         internal static Keys FrameKey;
-        internal static System.IO.TextReader Input = Console.In;
 
         public static string GetUserInput(WindowTitle title, string defaultText, int maxLength)
         {
             Console.WriteLine("[input] " + title + " (default: " + defaultText + ", max " + maxLength + ")");
-            string text = Input.ReadLine() ?? "";
+            string text = Console.ReadLine() ?? "";
             return text.Length > maxLength ? text.Substring(0, maxLength) : text;
         }
     }

@@ -20,7 +20,7 @@ namespace LemonUI
 
         public void Process()
         {
-            foreach (NativeMenu menu in menus.ToArray())
+            foreach (NativeMenu menu in menus)
                 menu.Process();
 
             var screen = new StringBuilder();
