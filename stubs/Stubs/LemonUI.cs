@@ -27,9 +27,10 @@ namespace LemonUI
             foreach (NativeMenu menu in menus)
                 if (menu.Visible)
                     screen.Append(menu.Render());
-            if (screen.ToString() != shown)
-                Console.Write(screen.Length > 0 ? screen.ToString() : "[menu] closed" + Environment.NewLine);
-            shown = screen.ToString();
+            string now = screen.ToString();
+            if (now != shown)
+                Console.Write(now.Length > 0 ? now : "[menu] closed" + Environment.NewLine);
+            shown = now;
         }
     }
 }
