@@ -988,58 +988,36 @@ void FindPreviewDoor()
     /// </summary>
     void DrawPreviewDoor()
 {
-    Model hitbox =
-        previewDoor.Model;
-
-    Vector3 min =
-        new Vector3();
-
-    Vector3 max =
-        new Vector3();
-
-    hitbox.GetDimensions(
-        out min,
-        out max
+    previewDoor.Model.GetDimensions(
+        out Vector3 min,
+        out Vector3 max
     );
 
     Vector3 pos =
         previewDoor.Position;
 
-    Vector3 offset =
-        new Vector3(
-            0f,
-            0f,
-            0f
-        );
-
     Vector3 newMin =
         new Vector3(
             pos.X +
-            min.X +
-            offset.X,
+            min.X,
 
             pos.Y +
-            min.Y +
-            offset.Y,
+            min.Y,
 
             pos.Z +
-            min.Z +
-            offset.Z
+            min.Z
         );
 
     Vector3 newMax =
         new Vector3(
             pos.X +
-            max.X +
-            offset.X,
+            max.X,
 
             pos.Y +
-            max.Y +
-            offset.Y,
+            max.Y,
 
             pos.Z +
-            max.Z +
-            offset.Z
+            max.Z
         );
 
     Function.Call(
