@@ -784,12 +784,9 @@ public class DoorLockSystem : Script
     Vector3 playerPos =
         ped.Position;
 
-    Vector3 doorPos =
-        new Vector3();
-
     foreach (var d in doors)
     {
-        doorPos =
+        Vector3 doorPos =
             new Vector3(
                 d.X,
                 d.Y,
@@ -1085,18 +1082,11 @@ void FindPreviewDoor()
     if (selectedDoor == null)
         return;
 
-    Vector3 doorPos =
+    Vector3 center =
         new Vector3(
             selectedDoor.X,
             selectedDoor.Y,
-            selectedDoor.Z
-        );
-
-    Vector3 center =
-        new Vector3(
-            doorPos.X,
-            doorPos.Y,
-            doorPos.Z - 0.5f
+            selectedDoor.Z - 0.5f
         );
 
     World.DrawMarker(
